@@ -206,11 +206,34 @@ namespace HawkDepthView_WinForm
 
         private void updateImage()
         {
-            // The bitmap wraps the array's memory directly with a stride of mWidth*3. Later frames
-            // written into the array change what it shows.
+            // The picture is a copy of the array's pixels, rows of mWidth*3 bytes.
             inp = Marshal.UnsafeAddrOfPinnedArrayElement(mGBR888Color, 0);
-            Bitmap bitmap = new Bitmap(mWidth, mHeight, mWidth*3, System.Drawing.Imaging.PixelFormat.Format24bppRgb, inp);
-            pictureBox1.Image = bitmap;
+            showImage24(pictureBox1, inp, mWidth, mHeight);
+        }
+
+        /// <summary>
+        /// Shows a copy of width*height pixels in the byte order of Format24bppRgb, rows of width*3
+        /// bytes, and frees the image it replaces. libgdiplus, which draws under Mono, reads a
+        /// Format24bppRgb bitmap made over the caller's memory as 4 bytes a pixel and draws no
+        /// Format24bppRgb bitmap, so the pixels are copied in through LockBits, which converts.
+        /// </summary>
+        public static void showImage24(PictureBox pictureBox, IntPtr data, int width, int height)
+        {
+            Bitmap bitmap = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+            BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+            byte[] row = new byte[width * 3];
+            for (int y = 0; y < height; y++)
+            {
+                Marshal.Copy(new IntPtr(data.ToInt64() + y * row.Length), row, 0, row.Length);
+                Marshal.Copy(row, 0, new IntPtr(bitmapData.Scan0.ToInt64() + y * bitmapData.Stride), row.Length);
+            }
+            bitmap.UnlockBits(bitmapData);
+            Image previous = pictureBox.Image;
+            pictureBox.Image = bitmap;
+            if (previous != null)
+            {
+                previous.Dispose();
+            }
         }
 
         private void HawkDepthView_Load(object sender, EventArgs e)
@@ -240,10 +263,10 @@ namespace HawkDepthView_WinForm
             }
 
             ValrodorHawkStreamFrameMode mode = new ValrodorHawkStreamFrameMode();
-            mDevice.getCurrentFrameMode(ValrodorHawkStreamType.VALRODOR_HAWK_STREAM_COLOR, ref mode);
+            mDevice.getCurrentFrameMode(ValrodorHawkStreamType.VALRODOR_HAWK_COLOR_STREAM, ref mode);
             // Re-applies the current colour mode unchanged. Its resolution then sets the copy size
             // and the window size.
-            mDevice.setFrameMode(ValrodorHawkStreamType.VALRODOR_HAWK_STREAM_COLOR, mode);
+            mDevice.setFrameMode(ValrodorHawkStreamType.VALRODOR_HAWK_COLOR_STREAM, mode);
             mWidth = mode.resolutionX;
             mHeight = mode.resolutionY;
 
@@ -252,7 +275,7 @@ namespace HawkDepthView_WinForm
             this.Size = new Size(mWidth + 25, mHeight + 100);
             pictureBox1.Size = new Size(mWidth, mHeight);
 
-            resultCode = mDevice.startStreams((int)ValrodorHawkStreamType.VALRODOR_HAWK_STREAM_COLOR);
+            resultCode = mDevice.startStreams((int)ValrodorHawkStreamType.VALRODOR_HAWK_COLOR_STREAM);
             if (resultCode != 0)
             {
                 Console.WriteLine("startStreams Failed");
@@ -281,7 +304,7 @@ namespace HawkDepthView_WinForm
             // The pause equals the 100 ms read timeout used by the render loop.
             Thread.Sleep(100);
 
-            if (mDevice != null && mDevice.stopStreams((int)ValrodorHawkStreamType.VALRODOR_HAWK_STREAM_COLOR) != 0)
+            if (mDevice != null && mDevice.stopStreams((int)ValrodorHawkStreamType.VALRODOR_HAWK_COLOR_STREAM) != 0)
             {
                 Console.WriteLine("Stop ColorSensor Failed");
             }
@@ -306,7 +329,7 @@ namespace HawkDepthView_WinForm
                 return;
             }
             // PreView reads playback from this same path.
-            if (mDevice.startRecord(ValrodorHawkStreamType.VALRODOR_HAWK_STREAM_COLOR, "record//recordColor.bin") == 0)
+            if (mDevice.startRecord(ValrodorHawkStreamType.VALRODOR_HAWK_COLOR_STREAM, "record//recordColor.bin") == 0)
             {
                 Console.WriteLine("startRecord success!");
             }
@@ -322,7 +345,7 @@ namespace HawkDepthView_WinForm
             {
                 return;
             }
-            if (mDevice.stopRecord(ValrodorHawkStreamType.VALRODOR_HAWK_STREAM_COLOR) == 0)
+            if (mDevice.stopRecord(ValrodorHawkStreamType.VALRODOR_HAWK_COLOR_STREAM) == 0)
             {
                 Console.WriteLine("stopRecord success!");
             }
@@ -458,8 +481,7 @@ namespace HawkDepthView_WinForm
         private void updateImage()
         {
             inp = Marshal.UnsafeAddrOfPinnedArrayElement(dataInfo, 0);
-            Bitmap bitmap = new Bitmap(mWidth, mHeight, mWidth*3, System.Drawing.Imaging.PixelFormat.Format24bppRgb, inp);
-            pictureBox1.Image = bitmap;
+            HawkDepthView.showImage24(pictureBox1, inp, mWidth, mHeight);
         }
 
         private void PreView_Load(object sender, EventArgs e)

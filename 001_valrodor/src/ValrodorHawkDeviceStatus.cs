@@ -1,0 +1,8 @@
+namespace valrodor
+{
+    public enum ValrodorHawkDeviceStatus
+    {
+        ValrodorHawkDeviceConnected = 0,
+        ValrodorHawkDeviceDisconnected = 1
+    }
+}
