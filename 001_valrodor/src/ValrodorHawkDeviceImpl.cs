@@ -152,8 +152,9 @@ namespace valrodor
                     return -1;
                 }
                 // Collects the requested flags so they can be compared at the end with the flags
-                // that actually opened.
+                // that actually opened in this call.
                 uint iSetFrame = 0;
+                this.m_iSetFrameFlag = 0;
                 if ((streamFlags & (int)ValrodorHawkStreamFlagMode.VALRODOR_HAWK_COLOR_FLAG) > 0)
                 {
                     iSetFrame |= (uint)ValrodorHawkStreamFlagMode.VALRODOR_HAWK_COLOR_FLAG;
@@ -164,9 +165,6 @@ namespace valrodor
                     }
                     else
                     {
-                        // m_iSetFrameFlag only ever gains bits here and is never cleared on stop.
-                        // After a stop and restart it can still hold earlier bits, and the result
-                        // compares against that.
                         this.m_iSetFrameFlag |= (uint)ValrodorHawkStreamFlagMode.VALRODOR_HAWK_COLOR_FLAG;
                     }
                 }
@@ -316,7 +314,7 @@ namespace valrodor
             {
                 if (IntPtr.Zero == m_pDepthStream)
                 {
-                    Console.WriteLine("please open color stream first!");
+                    Console.WriteLine("please open depth stream first!");
                     return -1;
                 }
                 if (IntPtr.Zero != m_pDepthStreamRecord)
@@ -896,8 +894,8 @@ namespace valrodor
         int m_fd = 0;
         String m_strDeviceUri;
         /// <summary>
-        /// The stream flags that have opened successfully at some point. It is compared against
-        /// each request in startStreams.
+        /// The stream flags that opened successfully in the last startStreams call. It is
+        /// compared against that call's request.
         /// </summary>
         uint m_iSetFrameFlag = 0;
         ValrodorHawkCameraIntrinsic mDepthIntrinsic;
