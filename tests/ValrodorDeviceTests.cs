@@ -145,16 +145,16 @@ namespace HawkDepthView.Tests
         }
 
         [Fact]
-        public void CameraIntrinsicsAreTheDevicesRawOnesHalved()
+        public void CameraIntrinsicsHalveFocalLengthsAndCentreButKeepDistortion()
         {
             ValrodorHawkDeviceIntrinsicParams raw = new ValrodorHawkDeviceIntrinsicParams();
             ValrodorHawkCameraIntrinsic camera = new ValrodorHawkCameraIntrinsic();
             Assert.Equal(0, device.getDeviceIntriscParams(ref raw));
             Assert.Equal(0, device.getCameraIntriscParams(ref camera));
-            float[] expected = Enumerable.Range(0, 9).Select(i => BitConverter.ToSingle(raw.liteIrIntrinsicParams, i * 4) / 2).ToArray();
+            float[] expected = Enumerable.Range(0, 9).Select(i => BitConverter.ToSingle(raw.liteIrIntrinsicParams, i * 4) / (i < 4 ? 2 : 1)).ToArray();
             Assert.Equal(expected, new[] { camera.fxParam, camera.fyParam, camera.cxParam, camera.cyParam,
                 camera.k1Param, camera.k2Param, camera.p1Param, camera.p2Param, camera.k3Param });
-            Assert.Contains(expected, v => v != 0);
+            Assert.Contains(expected.Skip(4), v => v != 0);
         }
 
         [Fact]

@@ -83,9 +83,11 @@ namespace valrodor
             int status = ValrodorHawkNativeMethodsImpl.valrodorGetDeviceIntriscParams(m_deviceHandle, ptr);
             if ((int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK != status)
             {
+                Marshal.FreeHGlobal(ptr);
                 return;
             }
             pParams = (ValrodorHawkDeviceIntrinsicParams) Marshal.PtrToStructure(ptr, typeof(ValrodorHawkDeviceIntrinsicParams));
+            Marshal.FreeHGlobal(ptr);
             this.mDepthIntrinsic.fxParam = BitConverter.ToSingle(pParams.liteIrIntrinsicParams, 0);
             this.mDepthIntrinsic.fyParam = BitConverter.ToSingle(pParams.liteIrIntrinsicParams, 4);
             this.mDepthIntrinsic.cxParam = BitConverter.ToSingle(pParams.liteIrIntrinsicParams, 8);
@@ -442,7 +444,9 @@ namespace valrodor
                 // Marshals the mode into unmanaged memory for the native setter.
                 IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ValrodorHawkStreamFrameMode)));
                 Marshal.StructureToPtr(frameMode, ptr, true);
-                return ValrodorHawkNativeMethodsImpl.valrodorSetStreamFrameMode(m_deviceHandle, (uint)streamType, ptr);
+                int status = ValrodorHawkNativeMethodsImpl.valrodorSetStreamFrameMode(m_deviceHandle, (uint)streamType, ptr);
+                Marshal.FreeHGlobal(ptr);
+                return status;
             }
         }
 
@@ -612,9 +616,11 @@ namespace valrodor
             int status = ValrodorHawkNativeMethodsImpl.valrodorGetVersion(m_deviceHandle, ptr);
             if ((int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK != status)
             {
+                Marshal.FreeHGlobal(ptr);
                 return -1;
             }
             version = (ValrodorHawkVersions)Marshal.PtrToStructure(ptr, typeof(ValrodorHawkVersions));
+            Marshal.FreeHGlobal(ptr);
             return 0;
         }
 
@@ -629,15 +635,18 @@ namespace valrodor
             int status = ValrodorHawkNativeMethodsImpl.valrodorGetCurrentDeviceInfo(m_deviceHandle, ptr);
             if ((int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK != status)
             {
+                Marshal.FreeHGlobal(ptr);
                 return -1;
             }
             deviceInfo = (ValrodorHawkDeviceInfo)Marshal.PtrToStructure(ptr, typeof(ValrodorHawkDeviceInfo));
+            Marshal.FreeHGlobal(ptr);
             return 0;
         }
 
         /// <summary>
         /// Reads the lite IR block fresh from the device: fx, fy, cx, cy, k1, k2, p1, p2, k3, at
-        /// offsets 0 to 32 in steps of 4. Every value, including the distortion terms, is halved.
+        /// offsets 0 to 32 in steps of 4. The focal lengths and principal point are halved; the
+        /// distortion terms have no unit and are kept as stored.
         /// </summary>
         public override int getCameraIntriscParams(ref ValrodorHawkCameraIntrinsic cameraParams)
         {
@@ -651,9 +660,11 @@ namespace valrodor
             int status = ValrodorHawkNativeMethodsImpl.valrodorGetDeviceIntriscParams(m_deviceHandle, ptr);
             if ((int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK != status)
             {
+                Marshal.FreeHGlobal(ptr);
                 return -1;
             }
             pParams = (ValrodorHawkDeviceIntrinsicParams) Marshal.PtrToStructure(ptr, typeof(ValrodorHawkDeviceIntrinsicParams));
+            Marshal.FreeHGlobal(ptr);
             cameraParams.fxParam = BitConverter.ToSingle(pParams.liteIrIntrinsicParams, 0);
             cameraParams.fyParam = BitConverter.ToSingle(pParams.liteIrIntrinsicParams, 4);
             cameraParams.cxParam = BitConverter.ToSingle(pParams.liteIrIntrinsicParams, 8);
@@ -667,11 +678,6 @@ namespace valrodor
             cameraParams.fyParam = (float) (cameraParams.fyParam / 2.0);
             cameraParams.cxParam = (float) (cameraParams.cxParam / 2.0);
             cameraParams.cyParam = (float) (cameraParams.cyParam / 2.0);
-            cameraParams.k1Param = (float) (cameraParams.k1Param / 2.0);
-            cameraParams.k2Param = (float) (cameraParams.k2Param / 2.0);
-            cameraParams.k3Param = (float) (cameraParams.k3Param / 2.0);
-            cameraParams.p1Param = (float) (cameraParams.p1Param / 2.0);
-            cameraParams.p2Param = (float) (cameraParams.p2Param / 2.0);
             return (int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK;
         }
 
@@ -690,9 +696,11 @@ namespace valrodor
             int status = ValrodorHawkNativeMethodsImpl.valrodorGetDeviceIntriscParams(m_deviceHandle, ptr);
             if ((int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK != status)
             {
+                Marshal.FreeHGlobal(ptr);
                 return -1;
             }
             pParams = (ValrodorHawkDeviceIntrinsicParams)Marshal.PtrToStructure(ptr, typeof(ValrodorHawkDeviceIntrinsicParams));
+            Marshal.FreeHGlobal(ptr);
             return 0;
         }
 

@@ -20,13 +20,12 @@ namespace HawkDepthView_WinForm
         /// </summary>
         private int mDatasize = 0;
         /// <summary>
-        /// Sized for 1280x800 at 3 bytes per pixel: 1280*800*3 = 3,072,000, matching the two pixel
-        /// arrays below.
+        /// Sized for 1920x1080 at 3 bytes per pixel, matching the pixel arrays below.
         /// </summary>
-        private byte[] pixelData = new byte[3072000];
+        private byte[] pixelData = new byte[1920 * 1080 * 3];
         private byte[] g_bmpColor = new byte[1920 * 1080 * 3];
-        private RGB888[] mRGB888Color = new RGB888[1280 * 800];
-        private BGR888[] mGBR888Color = new BGR888[1280 * 800];
+        private RGB888[] mRGB888Color = new RGB888[1920 * 1080];
+        private BGR888[] mGBR888Color = new BGR888[1920 * 1080];
         private int mWidth = 400;   //default width
         private int mHeight = 640;  //default height
         private Thread renderImageThread;
@@ -123,10 +122,12 @@ namespace HawkDepthView_WinForm
             IntPtr pStructure1 = Marshal.AllocHGlobal(length1);
             Marshal.StructureToPtr(info, pStructure1, true);
             Marshal.Copy(pStructure1, colorInfo, 0, length1);
+            Marshal.FreeHGlobal(pStructure1);
 
             IntPtr pStructure2 = Marshal.AllocHGlobal(length2);
             Marshal.StructureToPtr(head, pStructure2, true);
             Marshal.Copy(pStructure2, headInfo, 0, length2);
+            Marshal.FreeHGlobal(pStructure2);
 
 
             try
@@ -169,8 +170,7 @@ namespace HawkDepthView_WinForm
                 {
                     mDatasize = frame.getDataSize();
                     frame.getData(pixelData, mDatasize);
-                    // Assumes 3 bytes per pixel. At 1280x800 this reads all 3,072,000 bytes of
-                    // pixelData.
+                    // Assumes 3 bytes per pixel. At 1920x1080 this reads all of pixelData.
                     for (int count = 0; count < mWidth * mHeight; count++)
                     {
         
@@ -362,6 +362,7 @@ namespace HawkDepthView_WinForm
             PreView mPreView = new PreView();
             mPreView.updateSize(mWidth, mHeight);
             mPreView.ShowDialog();
+            mPreView.Dispose();
         }
 
     }
