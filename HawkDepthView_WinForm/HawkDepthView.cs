@@ -25,7 +25,7 @@ namespace HawkDepthView_WinForm
         private byte[] pixelData = new byte[1920 * 1080 * 3];
         private byte[] g_bmpColor = new byte[1920 * 1080 * 3];
         private RGB888[] mRGB888Color = new RGB888[1920 * 1080];
-        private BGR888[] mGBR888Color = new BGR888[1920 * 1080];
+        private BGR888[] mBGR888Color = new BGR888[1920 * 1080];
         private int mWidth = 400;   //default width
         private int mHeight = 640;  //default height
         private Thread renderImageThread;
@@ -116,18 +116,18 @@ namespace HawkDepthView_WinForm
             byte[] headInfo = new byte[120];
             byte[] colorInfo = new byte[240];
 
-            int length2 = Marshal.SizeOf(typeof(BMPHEADER));
-            int length1 = Marshal.SizeOf(typeof(BMPINFO));
+            int headLength = Marshal.SizeOf(typeof(BMPHEADER));
+            int infoLength = Marshal.SizeOf(typeof(BMPINFO));
 
-            IntPtr pStructure1 = Marshal.AllocHGlobal(length1);
-            Marshal.StructureToPtr(info, pStructure1, true);
-            Marshal.Copy(pStructure1, colorInfo, 0, length1);
-            Marshal.FreeHGlobal(pStructure1);
+            IntPtr pInfo = Marshal.AllocHGlobal(infoLength);
+            Marshal.StructureToPtr(info, pInfo, true);
+            Marshal.Copy(pInfo, colorInfo, 0, infoLength);
+            Marshal.FreeHGlobal(pInfo);
 
-            IntPtr pStructure2 = Marshal.AllocHGlobal(length2);
-            Marshal.StructureToPtr(head, pStructure2, true);
-            Marshal.Copy(pStructure2, headInfo, 0, length2);
-            Marshal.FreeHGlobal(pStructure2);
+            IntPtr pHead = Marshal.AllocHGlobal(headLength);
+            Marshal.StructureToPtr(head, pHead, true);
+            Marshal.Copy(pHead, headInfo, 0, headLength);
+            Marshal.FreeHGlobal(pHead);
 
 
             try
@@ -137,7 +137,7 @@ namespace HawkDepthView_WinForm
                 writer.Write(headInfo, 0, 8);
                 writer.Write(headInfo, 8, 2);
                 writer.Write(headInfo, 10, 4);
-                writer.Write(colorInfo, 0, length1);
+                writer.Write(colorInfo, 0, infoLength);
                 writer.Write(g_bmpColor, 0, (int)size * 3);
             }
             catch (IOException e)
@@ -179,9 +179,9 @@ namespace HawkDepthView_WinForm
                         mRGB888Color[count].b = pixelData[count * 3 + 2];
 
 
-                        mGBR888Color[count].r = pixelData[count * 3 + 0];
-                        mGBR888Color[count].g = pixelData[count * 3 + 1];
-                        mGBR888Color[count].b = pixelData[count * 3 + 2];
+                        mBGR888Color[count].r = pixelData[count * 3 + 0];
+                        mBGR888Color[count].g = pixelData[count * 3 + 1];
+                        mBGR888Color[count].b = pixelData[count * 3 + 2];
                     }
                     // The frame is released right after its data is copied out. Saving and drawing
                     // then work only on the local arrays.
@@ -207,7 +207,7 @@ namespace HawkDepthView_WinForm
         private void updateImage()
         {
             // The picture is a copy of the array's pixels, rows of mWidth*3 bytes.
-            inp = Marshal.UnsafeAddrOfPinnedArrayElement(mGBR888Color, 0);
+            inp = Marshal.UnsafeAddrOfPinnedArrayElement(mBGR888Color, 0);
             showImage24(pictureBox1, inp, mWidth, mHeight);
         }
 
@@ -473,10 +473,10 @@ namespace HawkDepthView_WinForm
         /// Must be called before the form loads, because PreView_Load sizes the window from these
         /// values.
         /// </summary>
-        public void updateSize(int width, int heiht)
+        public void updateSize(int width, int height)
         {
             mWidth = width;
-            mHeight = heiht;        
+            mHeight = height;        
         }
 
         private void updateImage()

@@ -414,16 +414,16 @@ namespace valrodor
             {
                 return vect;
             }
-            int frameSize = 0;
+            int frameModeCount = 0;
             IntPtr ptModes = IntPtr.Zero;
-            // The native call returns a pointer to an array of frameSize structs. A non-OK status
-            // or a count of zero gives an empty list.
-            status = ValrodorHawkNativeMethodsImpl.valrodorGetSupportStreamFrameMode(m_deviceHandle, (uint)streamType, ref ptModes, ref frameSize);
-            if ((int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK != status || 0 == frameSize)
+            // The native call returns a pointer to an array of frameModeCount structs. A non-OK
+            // status or a count of zero gives an empty list.
+            status = ValrodorHawkNativeMethodsImpl.valrodorGetSupportStreamFrameMode(m_deviceHandle, (uint)streamType, ref ptModes, ref frameModeCount);
+            if ((int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK != status || 0 == frameModeCount)
             {
                 return vect;
             }
-            for (int i = 0; i < frameSize; ++i)
+            for (int i = 0; i < frameModeCount; ++i)
             {
                 // Each element is read at base plus i times the struct's marshalled size. With a
                 // 16-byte struct, i = 2 reads at offset 32.
