@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using valrodor;
@@ -58,8 +57,7 @@ namespace HawkDepthView_WinForm
         /// </summary>
         public int takePhoto(string imageName, int index, RGB888[] pSrcFrameData, uint width, uint height)
         {
-            string picName = "";
-            picName = string.Format("{0}_{1}.bmp", imageName, index);
+            string picName = string.Format("{0}_{1}.bmp", imageName, index);
 
             BMPHEADER head;
             uint size = width * height;
@@ -105,7 +103,7 @@ namespace HawkDepthView_WinForm
             BinaryWriter writer;
             try
             {
-                writer = new BinaryWriter((Stream)new FileStream(picName, FileMode.Create));
+                writer = new BinaryWriter(new FileStream(picName, FileMode.Create));
             }
             catch (IOException e)
             {
@@ -248,7 +246,7 @@ namespace HawkDepthView_WinForm
             mContext.SetDeviceStateCallback(OnDeviceStatusChangeCallBack);
 
             List<ValrodorHawkDeviceInfo> deviceList = mContext.getDeviceList();
-            if (deviceList.Count<ValrodorHawkDeviceInfo>() <= 0)
+            if (deviceList.Count <= 0)
             {
                 Console.WriteLine("No Device");
                 return;
@@ -397,7 +395,7 @@ namespace HawkDepthView_WinForm
         {          
             try
             {
-                mbinaryRead = new BinaryReader((Stream)new FileStream("record//recordColor.bin", FileMode.Open));
+                mbinaryRead = new BinaryReader(new FileStream("record//recordColor.bin", FileMode.Open));
             }
             catch (IOException e)
             {
