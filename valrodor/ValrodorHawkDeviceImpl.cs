@@ -464,7 +464,7 @@ namespace valrodor
                 return -1;
             }
             frameMode = (ValrodorHawkStreamFrameMode)Marshal.PtrToStructure(ptrFrameMode, typeof(ValrodorHawkStreamFrameMode));
-            return 0;
+            return (int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK;
         }
     
         /// <summary>
@@ -484,7 +484,7 @@ namespace valrodor
                 return -1;
             }
             pFrame = new ValrodorHawkFrameImpl(ptFrame);
-            return 0;
+            return (int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK;
         }
 
         public override int readDepthFrame(ref ValrodorHawkFrame pFrame, int timeout = 30)
@@ -500,7 +500,7 @@ namespace valrodor
                 return -1;
             }
             pFrame = new ValrodorHawkFrameImpl(ptFrame);
-            return 0;
+            return (int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK;
         }
 
         public override int readIrFrame(ref ValrodorHawkFrame pFrame, int timeout = 30)
@@ -516,7 +516,7 @@ namespace valrodor
                 return -1;
             }
             pFrame = new ValrodorHawkFrameImpl(ptFrame);
-            return 0;
+            return (int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK;
         }
 
         public override int readLightIrFrame(ref ValrodorHawkFrame pFrame, int timeout = 30)
@@ -532,7 +532,7 @@ namespace valrodor
                 return -1;
             }
             pFrame = new ValrodorHawkFrameImpl(ptFrame);
-            return 0;
+            return (int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK;
         }
 
         /// <summary>
@@ -621,7 +621,7 @@ namespace valrodor
             }
             version = (ValrodorHawkVersions)Marshal.PtrToStructure(ptr, typeof(ValrodorHawkVersions));
             Marshal.FreeHGlobal(ptr);
-            return 0;
+            return (int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK;
         }
 
         public override int getCurrentDeviceInfo(ref ValrodorHawkDeviceInfo deviceInfo)
@@ -640,7 +640,7 @@ namespace valrodor
             }
             deviceInfo = (ValrodorHawkDeviceInfo)Marshal.PtrToStructure(ptr, typeof(ValrodorHawkDeviceInfo));
             Marshal.FreeHGlobal(ptr);
-            return 0;
+            return (int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK;
         }
 
         /// <summary>
@@ -701,7 +701,7 @@ namespace valrodor
             }
             pParams = (ValrodorHawkDeviceIntrinsicParams)Marshal.PtrToStructure(ptr, typeof(ValrodorHawkDeviceIntrinsicParams));
             Marshal.FreeHGlobal(ptr);
-            return 0;
+            return (int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK;
         }
 
         public override int setStreamMirror(bool bNeedMirror)
@@ -727,7 +727,7 @@ namespace valrodor
             }
             uint iEnable = (uint) (bEnable ? 1 : 0);
             int status = ValrodorHawkNativeMethodsImpl.valrodorEnableRegistration(m_deviceHandle, iEnable);
-            if (status == 0)
+            if ((int)ValrodorHawkStatus.VALRODOR_HAWK_STATUS_OK == status)
             {
                 this.mbRegisEnable = bEnable;
             }
